@@ -81,9 +81,7 @@ namespace TelroLor {
         req = WebRequest.Create(url);
         req.Timeout = 10000; // 10 sec should be fine for all
       } catch {
-        const int BadRequest = 400;
-        LastHttpStatusCode = (HttpStatusCode) BadRequest;
-        return (HttpStatusCode) BadRequest;
+        return LastHttpStatusCode = HttpStatusCode.BadRequest;
       }
       string authToken = Convert.ToBase64String(Encoding.ASCII.GetBytes("USER:PASSWORD"));
       req.Headers.Add("Authorization", "Basic "+authToken);
@@ -101,9 +99,7 @@ namespace TelroLor {
         // In case of an error status code the WebException is thrown and the actual (error) response has to be taken from it
         if (we.Status == WebExceptionStatus.ProtocolError)
           return LastHttpStatusCode = ((HttpWebResponse)we.Response).StatusCode;
-        const int RequestTimeout = 408;
-        LastHttpStatusCode = (HttpStatusCode) RequestTimeout;
-        return (HttpStatusCode) RequestTimeout;
+        return LastHttpStatusCode = HttpStatusCode.RequestTimeout;
       }
     }
 

@@ -198,14 +198,13 @@ namespace TelroLor {
     }
 
     public static Bitmap createBarChart(float width, float height, int[] details) {
-      double ne=0, ge=0, gr=0, mw=0, tot=0;
+      double red=0, yellow=0, green=0, darkGreen=0, total=0;
       if (details != null) {
-        int v1 = details[0];// veryBad
-        ne = details[1];// notEnough
-        ge = details[2];// good
-        gr = details[3];// sxLarge
-        mw = details[4];// userExpectation
-        tot = details[5];// total
+        red = details[Details.iRED];
+        yellow = details[Details.iYELLOW];
+        green = details[Details.iGREEN];
+        darkGreen = details[Details.iDARKGREEN];
+        total = details[Details.iTOTAL];
       }
 
       Bitmap bmp = new Bitmap((int)width, (int)height);
@@ -219,26 +218,26 @@ namespace TelroLor {
       double rw, x = r.X;
 
 
-      if (mw>0) {
-        rw = totalWidth * mw / tot;
+      if (darkGreen>0) {
+        rw = totalWidth * darkGreen / total;
         r.Width = (int)Math.Round(rw,0); r.X = (int)Math.Round(x,0);
         G.FillRectangle(new SolidBrush(Color.FromArgb(0,128,10)),r);
         x += rw;
       }
-      if (gr>0) {
-        rw = totalWidth * gr / tot;
+      if (green>0) {
+        rw = totalWidth * green / total;
         r.Width = (int)Math.Round(rw,0); r.X = (int)Math.Round(x,0);
         G.FillRectangle(new SolidBrush(Color.FromArgb(0,255,10)), r);
         x += rw;
       }
-      if (ge>0) {
-        rw = totalWidth * ge / tot;
+      if (yellow>0) {
+        rw = totalWidth * yellow / total;
         r.Width = (int)Math.Round(rw,0); r.X = (int)Math.Round(x,0);
         G.FillRectangle(new SolidBrush(Color.FromArgb(255,220,0)),r);
         x += rw;
       }
-      if (ne>0) {
-        rw = totalWidth * ne / tot;
+      if (red>0) {
+        rw = totalWidth * red / total;
         r.Width = (int)Math.Round(rw,0); r.X = (int)Math.Round(x,0);
         G.FillRectangle(new SolidBrush(Color.FromArgb(230,0,0)),r);
       }

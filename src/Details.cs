@@ -77,38 +77,30 @@ namespace TelroLor
         /// </summary>
         private void parse_fs_index()
         {
-            int[] numArray = new int[6];
-            int[] numArray2 = new int[6];
-            int[] numArray3 = new int[6];
-            int[] numArray4 = new int[6];
-            int[] numArray5 = new int[6];
-            int[] numArray6 = new int[6];
-            int[] numArray7 = new int[6];
-            int[] numArray8 = new int[6];
-            this.index_details = new int[][] { numArray, numArray2, numArray3, numArray4, numArray5, numArray6, numArray7, numArray8 };
+            this.index_details = new int[][] { new int[6], new int[6], new int[6], new int[6], new int[6], new int[6], new int[6], new int[6] };
             if (string.IsNullOrEmpty(this.fs_index))
             {
                 return;
             }
-            string stringToUpper = this.FSKSelection.ToUpper();
-            string str2 = "";
-            string str3 = "";
-            if (stringToUpper.StartsWith("GESAMT"))
+            string selection = this.FSKSelection.ToUpper();
+            string partFilter = "";
+            string classFilter = "";
+            if (selection.StartsWith("GESAMT"))
             {
-                str2 = "";
-                str3 = "";
+                partFilter = "";
+                classFilter = "";
             }
-            else if (stringToUpper.StartsWith("GRUND"))
+            else if (selection.StartsWith("GRUND"))
             {
-                str2 = "1";
-                str3 = "";
+                partFilter = "1";
+                classFilter = "";
             }
-            else if (stringToUpper.Contains("-ZUS"))
+            else if (selection.Contains("-ZUS"))
             {
-                str2 = "2";
+                partFilter = "2";
                 // For a button text such as "A-Zusatz" this yields ",A,". The categories field
                 // must wrap each entry in commas for Contains to match it.
-                str3 = "," + stringToUpper.Substring(0, stringToUpper.IndexOf('-')) + ",";
+                classFilter = "," + selection.Substring(0, selection.IndexOf('-')) + ",";
             }
             string[] strArray = this.fs_index.Split(new char[] { '\n' });
             for (int index = 0; index < strArray.Length; index++)
@@ -121,60 +113,60 @@ namespace TelroLor
                 {
                     continue;
                 }
-                char chap = fields[0][0];
+                char part = fields[0][0];
                 int chapter = fields[0][2] - '1';
                 string categories = fields[1];
                 int diff = fields[2][0] - '0';
                 string flags = fields[3];
-                if (!(string.IsNullOrEmpty(str2) || str2[0].Equals(chap)))
+                if (!(string.IsNullOrEmpty(partFilter) || partFilter[0].Equals(part)))
                 {
                     continue;
                 }
-                if (!(string.IsNullOrEmpty(str3) || categories.Contains(str3)))
+                if (!(string.IsNullOrEmpty(classFilter) || categories.Contains(classFilter)))
                 {
                     continue;
                 }
-                this.index_details[chapter][5]++;
+                this.index_details[chapter][iTOTAL]++;
                 if (string.IsNullOrEmpty(flags))
                 {
-                    this.index_details[chapter][0]++;
+                    this.index_details[chapter][iNEW]++;
                 }
                 else if (flags.EndsWith("F"))
                 {
-                    this.index_details[chapter][1]++;
+                    this.index_details[chapter][iRED]++;
                 }
                 else
                 {
-                    int num5 = 0;
+                    int rightCount = 0;
                     // Trailing R's are checked longest first, so "RRR" counts as 3 and is not
                     // caught by the shorter endings.
                     if (flags.EndsWith("RRR"))
                     {
-                        num5 = 3;
+                        rightCount = 3;
                     }
                     else if (flags.EndsWith("RR"))
                     {
-                        num5 = 2;
+                        rightCount = 2;
                     }
                     else if (flags.EndsWith("R"))
                     {
-                        num5 = 1;
+                        rightCount = 1;
                     }
                     // The trailing R count is compared with the difficulty digit. A gap of 0 or
                     // less goes to slot 4, 1 to slot 3, and 2 to slot 2. A gap of 3 or more is
                     // counted only in slot 5. Example: diff 3 with "RR" gives a gap of 1, so slot
                     // 3.
-                    if (num5 >= diff)
+                    if (rightCount >= diff)
                     {
-                        this.index_details[chapter][4]++;
+                        this.index_details[chapter][iDARKGREEN]++;
                     }
-                    else if ((diff - num5) == 1)
+                    else if ((diff - rightCount) == 1)
                     {
-                        this.index_details[chapter][3]++;
+                        this.index_details[chapter][iGREEN]++;
                     }
-                    else if ((diff - num5) == 2)
+                    else if ((diff - rightCount) == 2)
                     {
-                        this.index_details[chapter][2]++;
+                        this.index_details[chapter][iYELLOW]++;
                     }
                 }
             }
@@ -192,16 +184,16 @@ namespace TelroLor
             PictureBox[] boxArray = new PictureBox[] { null, this.bar1, this.bar2, this.bar3, this.bar4, this.bar5, this.bar6, this.bar7, this.bar8 };
             Label[] labelArray = new Label[] { null, this.l1, this.l2, this.l3, this.l4, this.l5, this.l6, this.l7, this.l8 };
             this.parse_fs_index();
-            int num3 = 0;
-            for (int num4 = 1; num4 <= 8; num4++)
+            int questionCount = 0;
+            for (int i = 1; i <= 8; i++)
             {
-                boxArray[num4].Image = App.createBarChart(boxArray[num4].Width, boxArray[num4].Height, this.index_details[num4 - 1]);
-                this.updateLabel(labelArray[num4], this.index_details[num4 - 1][5]);
-                num3 += this.index_details[num4 - 1][5];
+                boxArray[i].Image = App.createBarChart(boxArray[i].Width, boxArray[i].Height, this.index_details[i - 1]);
+                this.updateLabel(labelArray[i], this.index_details[i - 1][iTOTAL]);
+                questionCount += this.index_details[i - 1][iTOTAL];
             }
             // When no question passes the filter, the filter buttons and counters are hidden. The
             // header depends on Dat_Ablauf still being in the future and Completion below 3.
-            if (num3 == 0)
+            if (questionCount == 0)
             {
                 if ((this.AC.Dat_Ablauf > DateTime.Now) && (this.AC.Completion < 3))
                 {
@@ -226,7 +218,7 @@ namespace TelroLor
             {
                 this.header.Text = $"{this.FSKSelection.Replace(",", "")}-Zusatzstoff";
             }
-            this.header.Text = this.header.Text + $" - {num3} Fragen";
+            this.header.Text = this.header.Text + $" - {questionCount} Fragen";
             if (this.AC.Timestamp > Main.MINDATE)
             {
                 this.lblActuality.Text = "Hochgeladen vor ";
@@ -258,18 +250,18 @@ namespace TelroLor
                 {
                     this.lblTimeCounter.Text = this.lblTimeCounter.Text + ",  ";
                 }
-                // Lernzeit is in seconds, and 0xe10 is 3600. The minute part is rounded to the
-                // nearest minute. Example: 5430 s gives 1 Std., and (1830 + 30) / 60 = 31 Min.
-                int lernzeit = this.AC.Lernzeit / 0xe10;
-                int num7 = ((this.AC.Lernzeit % 0xe10) + 30) / 60;
+                // Lernzeit is in seconds. The minute part is rounded to the nearest minute.
+                // Example: 5430 s gives 1 Std., and (1830 + 30) / 60 = 31 Min.
+                int hours = this.AC.Lernzeit / 3600;
+                int minutes = ((this.AC.Lernzeit % 3600) + 30) / 60;
                 this.lblTimeCounter.Text = this.lblTimeCounter.Text + "Lernzeit: ";
-                if (lernzeit > 0)
+                if (hours > 0)
                 {
-                    this.lblTimeCounter.Text = this.lblTimeCounter.Text + $"{lernzeit} Std.";
+                    this.lblTimeCounter.Text = this.lblTimeCounter.Text + $"{hours} Std.";
                 }
-                if (num7 > 0)
+                if (minutes > 0)
                 {
-                    this.lblTimeCounter.Text = this.lblTimeCounter.Text + ((lernzeit > 0) ? ", " : "") + $"{num7} Min.";
+                    this.lblTimeCounter.Text = this.lblTimeCounter.Text + ((hours > 0) ? ", " : "") + $"{minutes} Min.";
                 }
             }
             // Answer count and study time are shown only in the overall view.
@@ -644,7 +636,7 @@ namespace TelroLor
             App.makeWebRequest("fetch_stats_details3.php?CODE=" + this.AC.Code, out rsp);
             // A response of 1000 characters or fewer is ignored, which leaves fs_index empty and
             // produces the no-data header. The first line is dropped before parsing.
-            if (rsp.Length > 0x3e8)
+            if (rsp.Length > 1000)
             {
                 this.fs_index = rsp.Substring(rsp.IndexOf('\n') + 1);
             }

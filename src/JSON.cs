@@ -121,18 +121,14 @@ namespace TelroLor
         {
             i = 0;
             String s;
-            var gather = grepRawValue(jsonRow, key, out s);
-
-            return gather && int.TryParse(s, out i);
+            return grepRawValue(jsonRow, key, out s) && int.TryParse(s, out i);
         }
 
         public static bool grepLong(String jsonRow, String key, out long l)
         {
             l = 0;
             String s;
-            var gather = grepRawValue(jsonRow, key, out s);
-
-            return gather && long.TryParse(s, out l);
+            return grepRawValue(jsonRow, key, out s) && long.TryParse(s, out l);
         }
 
         public static bool grepBool(String jsonRow, String key, out bool b)

@@ -166,7 +166,7 @@ namespace TelroLor
                }
             catch (System.InvalidCastException)
                {
-               val = r.GetString(ord).ToString();
+               val = r.GetString(ord);
                }
             }
          return val;
@@ -178,7 +178,7 @@ namespace TelroLor
          try
             {
             ValbetiaSQLITE.open(dbPath);
-            DbDataReader r = (DbDataReader)ValbetiaSQLITE.runSelect("pragma user_version");
+            DbDataReader r = ValbetiaSQLITE.runSelect("pragma user_version");
             r.Read();
             // Any failure leaves the version at 0, so the result is "000".
             databaseversion = r.GetInt16(0);

@@ -96,8 +96,7 @@ namespace TelroLor
          // Strips list brackets such as "[B,BE]" before splitting.
          FSKlassen = FSKlassen.Trim(new char[] { '[', ']' });
 
-         // At most two parts: a third class stays joined to the second part with its comma.
-         string[] fsk = FSKlassen.Split(new char[] { ',' }, 2, StringSplitOptions.RemoveEmptyEntries);
+         string[] fsk = FSKlassen.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
          // The two fixed entries come first, so class columns start at index 2.
          FSK = new string[2 + fsk.Length];
 

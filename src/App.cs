@@ -62,7 +62,9 @@ namespace TelroLor {
       bool connected = false;
       if (NetworkInterface.GetIsNetworkAvailable()) {
         try {
-          WebResponse response = WebRequest.Create(ALTARIX_HOME).GetResponse();
+          WebRequest request = WebRequest.Create(ALTARIX_HOME);
+          request.Timeout = timeout;
+          WebResponse response = request.GetResponse();
           connected = ((HttpWebResponse)response).StatusCode == HttpStatusCode.OK;
           response.Close();
         } catch (Exception ) {
@@ -98,7 +100,8 @@ namespace TelroLor {
       } catch (WebException we) {
         // In case of an error status code the WebException is thrown and the actual (error) response has to be taken from it
         if (we.Status == WebExceptionStatus.ProtocolError)
-          return LastHttpStatusCode = ((HttpWebResponse)we.Response).StatusCode;
+          using (we.Response)
+            return LastHttpStatusCode = ((HttpWebResponse)we.Response).StatusCode;
         return LastHttpStatusCode = HttpStatusCode.RequestTimeout;
       }
     }
@@ -159,6 +162,11 @@ namespace TelroLor {
               continue;
             }
 
+            // Backup existing files
+            if (File.Exists(fn)) {
+              File.Move(fn, fn + "_" + ValbetiaSQLITE.getDatabaseVersion(fn));
+            }
+
             // Unzip
             if (fn2.ToLower().EndsWith(".zip")) {
               try {
@@ -167,11 +175,6 @@ namespace TelroLor {
               } catch (Exception ) {
                 continue;
               }
-            }
-
-            // Backup existing files
-            if (File.Exists(fn)) {
-              File.Move(fn, fn + "_" + ValbetiaSQLITE.getDatabaseVersion(fn));
             }
           }
         }

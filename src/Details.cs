@@ -95,12 +95,12 @@ namespace TelroLor
                 partFilter = "1";
                 classFilter = "";
             }
-            else if (selection.Contains("-ZUS"))
+            else if (selection.Contains("-ZUS") || selection == "MOFA")
             {
                 partFilter = "2";
-                // For a button text such as "A-Zusatz" this yields ",A,". The categories field
-                // must wrap each entry in commas for Contains to match it.
-                classFilter = "," + selection.Substring(0, selection.IndexOf('-')) + ",";
+                // For a button text such as "A-Zusatz" this yields ",A,", and ",MOFA," for "Mofa".
+                // The categories field must wrap each entry in commas for Contains to match it.
+                classFilter = "," + selection.Split('-')[0] + ",";
             }
             string[] strArray = this.fs_index.Split(new char[] { '\n' });
             for (int index = 0; index < strArray.Length; index++)
@@ -122,7 +122,7 @@ namespace TelroLor
                 {
                     continue;
                 }
-                if (!(string.IsNullOrEmpty(classFilter) || categories.Contains(classFilter)))
+                if (!(string.IsNullOrEmpty(classFilter) || categories.ToUpper().Contains(classFilter)))
                 {
                     continue;
                 }
@@ -216,7 +216,7 @@ namespace TelroLor
             }
             else
             {
-                this.header.Text = $"{this.FSKSelection.Replace(",", "")}-Zusatzstoff";
+                this.header.Text = $"{this.FSKSelection.Split('-')[0]}-Zusatzstoff";
             }
             this.header.Text = this.header.Text + $" - {questionCount} Fragen";
             if (this.AC.Timestamp > Main.MINDATE)

@@ -78,11 +78,11 @@ namespace TelroLor
                 if (!escaping && c == '"')
                 {
                     // A quote arriving after the value already started with one closes the string,
-                    // so the surrounding quotes are trimmed and the scan stops there.
+                    // so the opening quote is dropped and the scan stops there.
                     if (stringVal.StartsWith("\""))
                     {
 
-                        stringVal = stringVal.Trim(new char[] { '"' });
+                        stringVal = stringVal.Substring(1);
                         break;
                     }
                     inString = !inString;

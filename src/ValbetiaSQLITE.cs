@@ -182,9 +182,9 @@ namespace TelroLor
             r.Read();
             // Any failure leaves the version at 0, so the result is "000".
             databaseversion = r.GetInt16(0);
-            ValbetiaSQLITE.close();
             }
          catch (System.Exception) { }
+         ValbetiaSQLITE.close();
          string sdatabaseversion = "000" + databaseversion.ToString("X");
          // Returns the last three hex digits zero-padded; user_version 10 gives "00A".
          return sdatabaseversion.Substring(sdatabaseversion.Length - 3);

@@ -1,7 +1,11 @@
 using System;
 using System.Data.SQLite;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -18,7 +22,7 @@ namespace TelroLor.Tests
    /// </summary>
    public class JobTests
    {
-      static readonly string VersionedDb = Path.Combine(App.DB_PATH, "DB_Fragen_00A");
+      static readonly string FragenDb = Path.Combine(App.DB_PATH, "DB_Fragen");
 
       internal static T Find<T>(Control form, string name) where T : Control
       {
@@ -38,7 +42,7 @@ namespace TelroLor.Tests
          deleteDatabases();
          Assert.True(App.Start());
          Assert.True(Directory.Exists(App.DATA_PATH));
-         Assert.True(SpinWait.SpinUntil(() => File.Exists(VersionedDb), 10000));
+         Assert.True(SpinWait.SpinUntil(() => File.Exists(FragenDb), 10000));
          Thread.Sleep(500); // the update restores the working directory last
       }
 
@@ -61,7 +65,7 @@ namespace TelroLor.Tests
             ListView list = Find<ListView>(main, "lvCodes");
             Assert.Equal(new[] { "R4T8-W2ZC-7KM1", "H3N6-Q1VD-8PM3", "G5J9-L2MX-4TJ1", "P2S7-U4YE-9A" },
                list.Items.Cast<ListViewItem>().Select(i => i.Text));
-            Assert.Equal(new[] { "H3N6-Q1VD-8PM3", "Lena Müller", "B,A", "01.10.2026", "30.12.2026", "29 %" },
+            Assert.Equal(new[] { "H3N6-Q1VD-8PM3", "Lena Müller", "Mofa,A", "01.10.2026", "30.12.2026", "29 %" },
                list.Items[1].SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text));
             Assert.Equal(new[] { "P2S7-U4YE-9A", "Sara \"Sasa\" Yilmaz", "B", "", "", "0 %" },
                list.Items[3].SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text));
@@ -94,7 +98,7 @@ namespace TelroLor.Tests
          {
             details.Show();
             Label header = Find<Label>(details, "header");
-            Assert.Equal("FS-Klassen B,A - 64 Fragen", header.Text);
+            Assert.Equal("FS-Klassen Mofa,A - 64 Fragen", header.Text);
             Assert.Equal(new[] { 2, 1, 2, 0, 3, 8 }, details.index_details[0]);
             Assert.Equal(new[] { 1, 2, 0, 3, 2, 8 }, details.index_details[1]);
             Assert.Equal("1. Gefahrenlehre  (8)", Find<Label>(details, "l1").Text);
@@ -105,9 +109,15 @@ namespace TelroLor.Tests
             Button partA = Find<Button>(details, "btnFSK3");
             Assert.Equal("A-Zusatz", partA.Text);
             partA.PerformClick();
-            Assert.Equal("A-Zusatz-Zusatzstoff - 16 Fragen", header.Text);
+            Assert.Equal("A-Zusatzstoff - 16 Fragen", header.Text);
             Assert.Equal(new[] { 1, 0, 0, 0, 1, 2 }, details.index_details[0]);
             Assert.False(Find<Label>(details, "lblTimeCounter").Visible);
+
+            Button mofa = Find<Button>(details, "btnFSK2");
+            Assert.Equal("Mofa", mofa.Text);
+            mofa.PerformClick();
+            Assert.Equal("Mofa-Zusatzstoff - 16 Fragen", header.Text);
+            Assert.Equal(new[] { 0, 0, 1, 0, 1, 2 }, details.index_details[0]);
 
             Find<Button>(details, "btnFSK1").PerformClick();
             Assert.Equal("Grundstoff - 32 Fragen", header.Text);
@@ -116,21 +126,37 @@ namespace TelroLor.Tests
       }
 
       [Fact]
-      public void UpdateDatabases_unzips_and_renames_with_the_version_and_skips_what_is_there()
+      public void UpdateDatabases_unzips_a_missing_database_in_place_and_skips_what_is_there()
       {
          deleteDatabases();
          App.updateDatabases();
-         Assert.Equal(new[] { "DB_Fragen_00A" }, Directory.GetFiles(App.DB_PATH).Select(Path.GetFileName));
+         Assert.Equal(new[] { "DB_Fragen" }, Directory.GetFiles(App.DB_PATH).Select(Path.GetFileName));
 
-         File.WriteAllText(VersionedDb, ""); // a second run leaves the existing file alone
+         File.WriteAllText(FragenDb, ""); // a second run leaves the existing file alone
          App.updateDatabases();
-         Assert.Equal(0, new FileInfo(VersionedDb).Length);
+         Assert.Equal(0, new FileInfo(FragenDb).Length);
       }
 
       [Fact]
-      public void IsINConnected_reaches_the_server()
+      public void IsINConnected_reaches_the_server_and_gives_up_on_a_silent_one_after_the_timeout()
       {
          Assert.True(App.isINConnected(false));
+
+         FieldInfo home = typeof(App).GetField("ALTARIX_HOME", BindingFlags.NonPublic | BindingFlags.Static);
+         TcpListener silent = new TcpListener(IPAddress.Loopback, 0); // accepts, never answers
+         silent.Start();
+         try
+         {
+            home.SetValue(null, "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port);
+            Stopwatch watch = Stopwatch.StartNew();
+            Assert.False(App.isINConnected(false, 1000));
+            Assert.InRange(watch.ElapsedMilliseconds, 0, 10000);
+         }
+         finally
+         {
+            home.SetValue(null, Main.ALTARIX_HOME);
+            silent.Stop();
+         }
       }
 
       [Fact]

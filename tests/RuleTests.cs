@@ -45,7 +45,7 @@ namespace TelroLor.Tests
             "\"Dat_Aktivierung\":null,\"Beendet\":\"1\",\"Sperre\":\"ja\",\"N\":\"1\",\"F\":\"0\",\"R1\":\"1\",\"R2\":\"1\",\"R3\":\"1\"");
          Assert.Equal("AB,C}D", ac.Code);
          Assert.Equal("Sara \"Sasa\"\nYilmaz", ac.Benutzer);
-         Assert.Equal(new[] { "gesamt", "Grundstoff", "B", "A,BE" }, ac.FSK);
+         Assert.Equal(new[] { "gesamt", "Grundstoff", "B", "A", "BE" }, ac.FSK);
          Assert.Equal("B,A,BE", ac.FSKlassen);
          Assert.Equal((33 + 60 + 100 + 2) / 4, ac.Completion);
          Assert.Equal(4, ac.Details[5]);
